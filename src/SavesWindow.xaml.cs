@@ -51,8 +51,6 @@ namespace MGSILauncher
 
             // Set global variables/UI items
             GetApp = app;
-            // The XAML bindings read the collections from this window itself.
-            DataContext = this;
             if (configWindow != null) { GetConfigWindow = configWindow; }
 
             Status = new StatusMessage(txtMessage, imgMessageIcon);
@@ -71,6 +69,10 @@ namespace MGSILauncher
             if (BuildLauncherSavesDir()) { Status.Message("Built the Available Saves collection from provided save pack successfully.", StatusMessage.MessageType.INFORMATION); }
             PopulateLeftSource();
 
+            // The XAML bindings read the collections from this window itself.
+            // The window raises no change notifications, so it is bound once they are all set.
+            DataContext = this;
+
             if (UpdatedSavePack)
             {
                 MessageBox.Show("An updated save pack has been installed.\n\nIf you customised the pack previously, a backup has been kept in the launcher's data directory.",
@@ -87,13 +89,13 @@ namespace MGSILauncher
         public void Show(string profileName)
         {
             // Unknown names are ignored, and the profile chosen in the constructor stays selected.
-            if (ProfileNameItems != null && ProfileNameItems.Contains(profileName)) { ProfileName = profileName; }
+            if (ProfileNameItems != null && ProfileNameItems.Contains(profileName)) { cmbProfile.SelectedItem = profileName; }
             Show();
         }
 
         public void ShowDialog(string profileName)
         {
-            if (ProfileNameItems != null && ProfileNameItems.Contains(profileName)) { ProfileName = profileName; }
+            if (ProfileNameItems != null && ProfileNameItems.Contains(profileName)) { cmbProfile.SelectedItem = profileName; }
             ShowDialog();
         }
 
