@@ -15,15 +15,15 @@ namespace MGSILauncher
     {
         public enum MessageType { INFORMATION, WARNING }
 
-        private readonly TextBlock Text;
-        private readonly System.Windows.Controls.Image Icon;
+        private readonly TextBlock MessageText;
+        private readonly System.Windows.Controls.Image MessageIcon;
         private string CurrentMessage;
         private ImageSource CurrentIcon;
 
         public StatusMessage(TextBlock text, System.Windows.Controls.Image icon)
         {
-            Text = text;
-            Icon = icon;
+            MessageText = text;
+            MessageIcon = icon;
         }
 
         public void Message(string message, MessageType type)
@@ -37,15 +37,15 @@ namespace MGSILauncher
         {
             if (sender is FrameworkElement element && element.Tag is string info)
             {
-                Text.Text = info;
-                Icon.Source = SystemIcon(SystemIcons.Information);
+                MessageText.Text = info;
+                MessageIcon.Source = SystemIcon(SystemIcons.Information);
             }
         }
 
         public void ClearInfo()
         {
-            Text.Text = CurrentMessage;
-            Icon.Source = CurrentIcon;
+            MessageText.Text = CurrentMessage;
+            MessageIcon.Source = CurrentIcon;
         }
 
         public void ClearAll()
