@@ -295,6 +295,7 @@ namespace MGSILauncher
 			{
 				txtStep4Status.Text = "Backup of original wrong size";
 				txtStep4Status.Foreground = Brushes.Red;
+				BackupNeeded = true;
 				btnStep4.IsEnabled = false;
 				txtStep2Status.Text = "Not backed up";
 				txtStep2Status.Foreground = Brushes.Orange;
@@ -307,7 +308,7 @@ namespace MGSILauncher
 
 				// Same size but different hash means the game EXE has already been patched from
 				// the backup; a patched EXE older than patchLatestUpdate needs the newer patch.
-				if (MD5For(SourceExePath) != MD5For(BackupExePath) &&  srcExeFile.Length == backupExeFile.Length)
+				if (srcExeFile.Exists && MD5For(SourceExePath) != MD5For(BackupExePath) &&  srcExeFile.Length == backupExeFile.Length)
 				{
 					if(srcExeFile.LastWriteTimeUtc < MGSILauncher.PatchWindow.patchLatestUpdate)
 					{
