@@ -82,7 +82,7 @@ namespace MGSILauncher
 			{ "0x93.wav", "137563525a2a83fc2098cc6220926dab" }
 		};
 		private static int mgsiSizeGood = 2883584;
-		private static int mgsiSizeBad = 1008640;
+		private static int mgsiSizePacked = 1008640;
 
 		private static DateTime patchLatestUpdate = new DateTime(2021, 9, 1, 23, 0, 0);
 
@@ -220,7 +220,7 @@ namespace MGSILauncher
 				FileInfo musicPackFileInfo = new FileInfo(MusicPackPath);
 				// A pack written before patchLatestUpdate is treated as outdated and offered for
 				// download again.
-				if (musicPackFileInfo.LastWriteTimeUtc < MGSILauncher.PatchWindow.patchLatestUpdate)
+				if (musicPackFileInfo.LastWriteTimeUtc < patchLatestUpdate)
 				{
 					txtStep1Status.Text = "New pack available";
 					txtStep1Status.Foreground = Brushes.Orange;
@@ -263,10 +263,9 @@ namespace MGSILauncher
 
 				if (File.Exists(SourceExePath))
 				{
-					FileInfo sourceFileInfo = new FileInfo(SourceExePath);
-					// Two accepted sizes: mgsiSizeBad is the packed executable, which BackupExe
+					// Two accepted sizes: mgsiSizePacked is the packed executable, which BackupExe
 					// unpacks before the backup can be used.
-					if (sourceFileInfo.Length == mgsiSizeGood || sourceFileInfo.Length == mgsiSizeBad)
+					if (srcExeFile.Length == mgsiSizeGood || srcExeFile.Length == mgsiSizePacked)
 					{
 						txtStep2Status.Text = "Not backed up";
 						txtStep2Status.Foreground = Brushes.Orange;
@@ -310,7 +309,7 @@ namespace MGSILauncher
 				// the backup; a patched EXE older than patchLatestUpdate needs the newer patch.
 				if (srcExeFile.Exists && MD5For(SourceExePath) != MD5For(BackupExePath) &&  srcExeFile.Length == backupExeFile.Length)
 				{
-					if(srcExeFile.LastWriteTimeUtc < MGSILauncher.PatchWindow.patchLatestUpdate)
+					if(srcExeFile.LastWriteTimeUtc < patchLatestUpdate)
 					{
 						txtStep4Status.Text = "Apply new music patch";
 						txtStep4Status.Foreground = Brushes.Orange;
@@ -456,7 +455,7 @@ namespace MGSILauncher
 			FileInfo fi = new FileInfo(SourceExePath);
 			// A packed EXE is kept under PackedBackupExePath, then a copy is unpacked in place at
 			// BackupExePath so the unpacked copy becomes the patch source.
-			bool upxExe = fi.Length == mgsiSizeBad;
+			bool upxExe = fi.Length == mgsiSizePacked;
 			var backupPath = upxExe ? PackedBackupExePath : BackupExePath;
 
 			File.Copy(SourceExePath, backupPath, true);
@@ -623,20 +622,20 @@ namespace MGSILauncher
 
 		private void UpdateSelectedPatchesSummary(object sender, ItemSelectionChangedEventArgs e)
 		{
-			var apMusicItem = e.Item as AvailablePatch;
+			var patchItem = e.Item as AvailablePatch;
 
 			// The music patch is refused until every track in MDXHash is present with its expected
 			// hash.
-			if(MusicPackNeeded && apMusicItem.Filename.Equals(AvailablePatchMusic.Filename) && apMusicItem.Enabled)
+			if(MusicPackNeeded && patchItem.Filename.Equals(AvailablePatchMusic.Filename) && patchItem.Enabled)
 			{
-				PatchesCollection.Remove(apMusicItem);
+				PatchesCollection.Remove(patchItem);
 				MessageBox.Show("Make sure the music pack above is downloaded and unpacked, before selecting the patch here.", "Music patch not available");
 				return;
 			}
 
-			if (DdrawBackupNeeded && apMusicItem.Filename.Equals(AvailablePatchDdraw.Filename) && apMusicItem.Enabled)
+			if (DdrawBackupNeeded && patchItem.Filename.Equals(AvailablePatchDdraw.Filename) && patchItem.Enabled)
 			{
-				PatchesCollection.Remove(apMusicItem);
+				PatchesCollection.Remove(patchItem);
 				MessageBox.Show("Make sure ddraw.dll above is backed up, before selecting the patch here.", "No mouse capture patch not available");
 				return;
 			}
