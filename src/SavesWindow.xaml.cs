@@ -118,7 +118,7 @@ namespace MGSILauncher
                     int.TryParse(File.ReadAllText(ver), out prevver);
                     // A pack at the same version or newer is left untouched, so this method runs
                     // its install only once per version bump.
-                    if (prevver >= SavesWindow.SavePackVersion) { return false; }
+                    if (prevver >= SavePackVersion) { return false; }
                 }
 
                 // Renames the existing pack to the first free "-BackupN" sibling, with N from 1 to
@@ -292,11 +292,11 @@ namespace MGSILauncher
                 // are. For example, selecting {0, 1, 3} leaves 0 and 1 and moves 3 to 2.
                 SortedDictionary<int, string> dict = new SortedDictionary<int, string>();
 
-                foreach (string idx in listProfile.SelectedItems)
+                foreach (string item in listProfile.SelectedItems)
                 {
                     // IndexOf relies on profile entries being unique, which AddToProfile enforces.
                     // A repeated index would make Add throw.
-                    dict.Add(ProfileItems.IndexOf(idx), idx);
+                    dict.Add(ProfileItems.IndexOf(item), item);
                 }
 
                 int i = 0; // Lowest index is index 0.
@@ -320,9 +320,9 @@ namespace MGSILauncher
                 // at Count - 1, Count - 2, … stay put.
                 SortedDictionary<int, string> dict = new SortedDictionary<int, string>(Comparer<int>.Create((x, y) => y.CompareTo(x)));
 
-                foreach (string idx in listProfile.SelectedItems)
+                foreach (string item in listProfile.SelectedItems)
                 {
-                    dict.Add(ProfileItems.IndexOf(idx), idx);
+                    dict.Add(ProfileItems.IndexOf(item), item);
                 }
 
                 int i = ProfileItems.Count - 1; // Largest index is ProfileItems.Count - 1
